@@ -11,8 +11,8 @@ internal static class FreeCamCameraEffectSuppressor
     /// is off.
     /// </summary>
     internal static bool Suppress =>
-        AdvancedFreeCam.Core.FreeCamManager.Instance != null &&
-        AdvancedFreeCam.Core.FreeCamManager.Instance.IsActive;
+        Core.FreeCamManager.Instance != null &&
+        Core.FreeCamManager.Instance.IsActive;
 }
 
 [HarmonyPatch]
@@ -20,7 +20,7 @@ internal static class Patch_CameraShake_Shake_FreeCam
 {
     private static MethodBase TargetMethod()
     {
-        return AdvancedFreeCam.Patchs.CameraShakePatchTarget.Resolve();
+        return Patchs.CameraShakePatchTarget.Resolve();
     }
 
     private static bool Prefix()

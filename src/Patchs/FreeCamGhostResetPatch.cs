@@ -15,7 +15,7 @@ internal static class Patch_PlayerAvatar_Revive_GhostReset
         if (__instance == null || !__instance.isLocal)
             return;
 
-        AdvancedFreeCam.Core.FreeCamManager.Instance?.DisableFreeCam();
+        Core.FreeCamManager.Instance?.DisableFreeCam();
     }
 }
 
@@ -31,7 +31,7 @@ internal static class Patch_PlayerAvatar_Death_GhostReset
         if (__instance == null || !__instance.isLocal)
             return;
 
-        AdvancedFreeCam.Core.FreeCamManager.Instance?.DisableFreeCam();
+        Core.FreeCamManager.Instance?.DisableFreeCam();
     }
 }
 
@@ -44,7 +44,7 @@ internal static class Patch_SemiFunc_OnLevelGenDone_GhostReset
     /// </summary>
     private static void Prefix()
     {
-        AdvancedFreeCam.Ghost.FreeCamGhostManager.Instance?.ClearAll();
-        AdvancedFreeCam.Ghost.FreeCamGhostManager.Instance?.PrewarmFromPlayerList();
+        Ghost.FreeCamGhostManager.Instance?.ClearAll();
+        Ghost.FreeCamGhostManager.Instance?.PrewarmFromPlayerList();
     }
 }
