@@ -1,4 +1,6 @@
 using System.IO;
+using System.Linq;
+using HarmonyLib;
 using AdvancedFreeCam.Config;
 using UnityEngine;
 using Xunit;
@@ -29,6 +31,23 @@ namespace AdvancedFreeCam.Tests
             Assert.Equal(5f, FreeCamLocalConfig.GetFreeCamLookSensitivity());
             Assert.Equal(KeyCode.F6, FreeCamLocalConfig.GetToggleFreeCamKey());
             Assert.Contains("FreeCamLookSensitivity = 5", File.ReadAllText(Loader.ConfigPath));
+        }
+
+        [Fact]
+        public void Awake_AppliesEveryPatchClass()
+        {
+            Loader.Start();
+            var applied = Harmony.GetAllPatchedMethods()
+                .Select(Harmony.GetPatchInfo)
+                .SelectMany(info => info.Prefixes.Concat(info.Postfixes))
+                .Where(patch => patch.owner == Loader.Guid)
+                .Select(patch => patch.PatchMethod.DeclaringType)
+                .ToHashSet();
+            var patchClasses = typeof(global::AdvancedFreeCam.AdvancedFreeCam).Assembly.GetTypes()
+                .Where(t => t.GetMethod("Prefix", AccessTools.all) != null || t.GetMethod("Postfix", AccessTools.all) != null);
+
+            Assert.All(patchClasses, t => Assert.Contains(t, applied));
+            Assert.Contains("has loaded!", Loader.Log);
         }
     }
 }

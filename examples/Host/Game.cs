@@ -85,12 +85,12 @@ namespace Host
                     events.Add(token);
             }
 
-            foreach (string gameEvent in events)
-                RunEvent(gameEvent);
-
             for (int i = 0; i < repeat; i++)
             {
                 Input.SetFrame(held, mouseX, mouseY, wheel);
+                if (i == 0)
+                    events.ForEach(RunEvent);
+
                 PlayerLoop.RunFrame(FrameTime);
                 Frame++;
                 Console.WriteLine(Describe());

@@ -16,6 +16,7 @@ namespace AdvancedFreeCam.Core
         }
     }
 
+    [HarmonyPatch(typeof(MenuSpectateList), "Update")]
     internal static class Patch_MenuSpectateList_PhotoModeBlock
     {
         /// <summary>
