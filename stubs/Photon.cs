@@ -47,14 +47,9 @@ namespace Photon.Realtime
 {
     public sealed class Player
     {
-        public Player(int actorNumber, string nickName)
-        {
-            ActorNumber = actorNumber;
-            NickName = nickName;
-        }
+        public Player(int actorNumber) => ActorNumber = actorNumber;
 
         public int ActorNumber { get; }
-        public string NickName { get; }
         public bool IsLocal => Photon.Pun.PhotonNetwork.LocalPlayer == this;
         public Hashtable CustomProperties { get; } = new Hashtable();
 

@@ -14,6 +14,9 @@ namespace AdvancedFreeCam.Tests
         [InlineData("client", "room=afc_cfg_ver:1", "", false, false)]
         [InlineData("client", "room=afc_cfg_ver:1,afc_c_alive:true", "", false, true)]
         [InlineData("client", "room=afc_cfg_ver:1,afc_c_dead:false", "", true, false)]
+        [InlineData("client", "room=afc_cfg_ver:2,afc_c_alive:true", "", false, false)]
+        [InlineData("client", "room=afc_c_alive:true", "", false, false)]
+        [InlineData("client", "room=afc_cfg_ver:1,afc_c_alive:yes", "", false, false)]
         public void F8_FollowsThePolicy(string? room, string roomRules, string hostConfig, bool dead, bool allowed)
         {
             Game game = Loader.Start(room, "[Host]\n" + hostConfig + "\n");

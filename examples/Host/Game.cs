@@ -42,8 +42,8 @@ namespace Host
             PhotonNetwork.LocalPlayer = null;
             if (room != null)
             {
-                local = new Player(room == "host" ? 1 : 2, "Local");
-                remote = new Player(room == "host" ? 2 : 1, "Remote");
+                local = new Player(room == "host" ? 1 : 2);
+                remote = new Player(room == "host" ? 2 : 1);
                 PhotonNetwork.LocalPlayer = local;
                 PhotonNetwork.CurrentRoom = new Room(1, local, remote);
                 remote.SetCustomProperties(new Hashtable { ["afc_mod"] = true, ["afc_ver"] = 101 });

@@ -66,7 +66,6 @@ namespace UnityEngine
         public void SetColor(string property, Color value) => _properties[property] = value;
         public void SetFloat(string property, float value) => _properties[property] = value;
         public void EnableKeyword(string keyword) => _keywords.Add(keyword);
-        public bool IsKeywordEnabled(string keyword) => _keywords.Contains(keyword);
     }
 
     public sealed class Light : Behaviour
