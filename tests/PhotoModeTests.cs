@@ -70,6 +70,28 @@ namespace AdvancedFreeCam.Tests
         }
 
         [Fact]
+        public void NightVision_GivesOneAmbientLightPerStrength_AndAltWheelDownDimsIt()
+        {
+            Game game = Loader.Start(config: "[Client]\nPhotoModeNightVision = 50\n");
+            game.RunLine("F8");
+            game.RunLine("Z");
+            Assert.Equal(1.05f, Steady().r, 3);
+
+            game.RunLine("LeftAlt wheel=-5");
+            Assert.Equal(0.575f, Steady().r, 3);
+
+            // The ambient light after half a second, unchanged half a second later.
+            Color Steady()
+            {
+                game.RunLine("*30");
+                Color ambient = RenderSettings.ambientLight;
+                game.RunLine("*30");
+                Assert.Equal(ambient, RenderSettings.ambientLight);
+                return ambient;
+            }
+        }
+
+        [Fact]
         public void PhotoMode_HidesChatAndSpectateUI_AndSkipsMenuUpdates()
         {
             Game game = Loader.Start();

@@ -205,11 +205,11 @@ namespace AdvancedFreeCam.Core
             // For example, night vision 40 gives t = 0.4.
             float t = Mathf.Clamp01(nightVision / 100f);
 
-            Color before = RenderSettings.ambientLight;
+            Color before = _savedAmbientLight;
 
             Color dawn = Color.white * 2f;
-            // The lerp starts from the current ambient, so calls compound. With t = 0.4, the gap
-            // to white × 2 shrinks to 60% on each call.
+            // The lerp starts from the ambient light saved by Enable, so each strength gives one
+            // brightness however often this runs.
             Color after = Color.Lerp(before, dawn, t);
 
             RenderSettings.ambientLight = after;
