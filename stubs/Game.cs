@@ -201,7 +201,8 @@ public class CameraShake : MonoBehaviour
     public void ShakeDistance(float strength, float distanceMin, float distanceMax, Vector3 position, float time)
     {
         float distance = Vector3.Distance(transform.position, position);
-        Shake(strength * (1f - Mathf.Clamp01((distance - distanceMin) / (distanceMax - distanceMin))), time);
+        Strength += strength * (1f - Mathf.Clamp01((distance - distanceMin) / (distanceMax - distanceMin)));
+        StrengthLossDelay = Mathf.Max(StrengthLossDelay, time);
     }
 
     /// <summary>One frame at the given strength.</summary>
@@ -443,9 +444,25 @@ public class SpectateCamera : MonoBehaviour
 public class UIElement : MonoBehaviour
 {
     public bool shown = true;
+    protected float hideTime = float.NegativeInfinity;
 
-    public void Hide() => shown = false;
+    public void Hide()
+    {
+        shown = false;
+        hideTime = Time.time;
+    }
+
     public void Show() => shown = true;
+}
+
+/// <summary>A UI element that shows itself again once no Hide has come for a tenth of a second.</summary>
+public class SelfShowingUIElement : UIElement
+{
+    private void Update()
+    {
+        if (Time.time - hideTime > 0.1f)
+            Show();
+    }
 }
 
 public class HUD : UIElement
@@ -455,14 +472,14 @@ public class HUD : UIElement
     private void Awake() => instance = this;
 }
 
-public class MissionUI : UIElement
+public class MissionUI : SelfShowingUIElement
 {
     public static MissionUI instance;
 
     private void Awake() => instance = this;
 }
 
-public class BatteryUI : UIElement
+public class BatteryUI : SelfShowingUIElement
 {
     public static BatteryUI instance;
 
