@@ -148,7 +148,7 @@ namespace Host
 
         /// <summary>
         /// The new scene replaces every object of the old one; the plug-in's object, hidden and
-        /// kept across scenes, stays.
+        /// kept across scenes, stays. The game then reports the level generated.
         /// </summary>
         private void LoadLevel()
         {
@@ -159,6 +159,7 @@ namespace Host
             }
 
             Level = Level.Build(_localPlayer, RemotePlayer);
+            SemiFunc.OnLevelGenDone();
             Console.WriteLine("[Host] level loaded");
         }
 
@@ -170,9 +171,21 @@ namespace Host
             string state = !freeCam ? "off" : PlayerController.instance.inputDisableTimer > 0f ? "on" : "locked";
             string text = string.Format(
                 CultureInfo.InvariantCulture,
-                "frame {0} | freecam {1} | photo {2} | camera {3} rot {4} | fog {5} far {6:0} shadow {7:0} ambient {8}",
-                Frame, state, HUD.instance.shown ? "off" : "on", cam.position, cam.rotation, RenderSettings.fog,
+                "frame {0} | freecam {1} | photo {2} | camera {3} rot {4} | player yaw {5:0} | fog {6} far {7:0} shadow {8:0} ambient {9}",
+                Frame, state, HUD.instance.shown ? "off" : "on", cam.position, cam.rotation,
+                PlayerController.instance.transform.rotation.eulerAngles.y, RenderSettings.fog,
                 Level.MainCamera.farClipPlane, QualitySettings.shadowDistance, RenderSettings.ambientLight);
+
+            var ui = new (string Name, bool Shown)[]
+            {
+                ("hud", HUD.instance.shown), ("mission", MissionUI.instance.shown), ("battery", BatteryUI.instance.shown),
+                ("chat", Level.Chat.shown), ("spectate-list", Level.SpectateList.shown),
+                ("spectate-head", SpectateHeadUI.instance.shown), ("spectate-name", SpectateNameUI.instance.shown),
+                ("flashlight", FlashlightController.Instance.spotlight.enabled),
+            };
+            string hidden = string.Join(",", ui.Where(u => !u.Shown).Select(u => u.Name));
+            if (hidden.Length > 0)
+                text += " | hidden " + hidden;
 
             foreach (GameObject ghost in Resources.FindObjectsOfTypeAll<GameObject>().Where(g => g.name.StartsWith("AdvancedFreeCam_Ghost_")))
             {

@@ -28,6 +28,8 @@ namespace Host
         public CameraJump Jump;
         public CameraZoom Zoom;
         public CameraPosition Position;
+        public MenuSpectateList SpectateList;
+        public LobbyChatUI Chat;
 
         public static Level Build(Player? localPlayer, Player? remotePlayer)
         {
@@ -76,10 +78,10 @@ namespace Host
             Add<BatteryUI>(level.Root, "Battery UI");
             Add<SpectateHeadUI>(level.Root, "Spectate Head UI");
             Add<SpectateNameUI>(level.Root, "Spectate Name UI");
-            MenuSpectateList list = Add<MenuSpectateList>(level.Root, "Spectate List");
+            MenuSpectateList list = level.SpectateList = Add<MenuSpectateList>(level.Root, "Spectate List");
             list.listObjects.Add(Child(list.gameObject, "Local", Vector3.zero));
             list.listObjects.Add(Child(list.gameObject, "Remote", Vector3.zero));
-            Add<LobbyChatUI>(level.Root, "Lobby Chat");
+            level.Chat = Add<LobbyChatUI>(level.Root, "Lobby Chat");
             Add<MenuPlayerHead>(level.Root, "Menu Player Head");
             Add<MenuPlayerListed>(level.Root, "Menu Player Listed");
 
