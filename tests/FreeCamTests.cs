@@ -104,13 +104,27 @@ namespace AdvancedFreeCam.Tests
         public void Wheel_StepsTheSpeed_WithinMinAndMax()
         {
             Game game = Loader.Start(config: "[Controls]\nFreeCamMouseWheelSpeedStep = 2\nFreeCamMaxMoveSpeed = 11\n");
+            Transform rig = game.Level.Aim.transform;
             game.RunLine("F8");
             game.RunLine("wheel=1");
             Assert.Contains("FreeCam speed: 10.0", Loader.Log);
             game.RunLine("wheel=1");
             Assert.Contains("FreeCam speed: 11.0", Loader.Log);
+            float fast = Fly();
             game.RunLine("wheel=-20");
             Assert.Contains("FreeCam speed: 1.0", Loader.Log);
+            Assert.Equal(fast / 11f, Fly(), 3);
+
+            // From rest, 20 frames forward.
+            float Fly()
+            {
+                game.RunLine("F8");
+                game.RunLine("");
+                game.RunLine("F8");
+                Vector3 start = rig.position;
+                game.RunLine("W *20");
+                return (rig.position - start).magnitude;
+            }
         }
 
         [Fact]

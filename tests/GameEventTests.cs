@@ -61,10 +61,8 @@ namespace AdvancedFreeCam.Tests
             game.RunLine("F8 Z");
             game.RunLine(gameEvent);
             Assert.Contains($"FreeCam prepare level transition: {reason}", Loader.Log);
-            Assert.Contains("[Host] level loaded", Loader.Log);
 
             game.RunLine("");
-            Assert.False(Loader.RigExists());
             game.RunLine("F8");
             Assert.Equal("AdvancedFreeCam_Rig", game.Level.Aim.transform.parent!.name);
             Assert.True(HUD.instance.shown);

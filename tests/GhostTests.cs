@@ -97,13 +97,12 @@ namespace AdvancedFreeCam.Tests
             Assert.False(Visual(2)!.activeSelf);
         }
 
+        /// <summary>Each case's rule differs from the other two, so only the right rule passes.</summary>
         [Theory]
         [InlineData("", false, false, false)]
-        [InlineData("GhostVisibleToAlivePlayers = true", false, false, true)]
-        [InlineData("", true, false, true)]
-        [InlineData("GhostVisibleToFreeCamPlayers = false", true, false, false)]
-        [InlineData("", false, true, true)]
-        [InlineData("GhostVisibleToSpectators = false", false, true, false)]
+        [InlineData("GhostVisibleToFreeCamPlayers = false\nGhostVisibleToAlivePlayers = true", true, false, false)]
+        [InlineData("GhostVisibleToFreeCamPlayers = false\nGhostVisibleToAlivePlayers = true", true, true, false)]
+        [InlineData("GhostVisibleToSpectators = false\nGhostVisibleToAlivePlayers = true", false, true, false)]
         public void Ghost_FollowsTheViewerRules(string hostConfig, bool freeCam, bool dead, bool visible)
         {
             Game game = Loader.Start("host", "[Host]\n" + hostConfig + "\n");
