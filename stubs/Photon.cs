@@ -113,8 +113,7 @@ namespace Photon.Pun
             if (!InRoom)
                 return false;
 
-            int[] targets = raiseEventOptions.TargetActors ?? PlayerList.Select(p => p.ActorNumber).ToArray();
-            foreach (int actor in targets)
+            foreach (int actor in raiseEventOptions.TargetActors!)
             {
                 if (actor == LocalPlayer?.ActorNumber)
                 {

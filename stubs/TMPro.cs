@@ -29,9 +29,7 @@ namespace TMPro
 
     public enum TextAlignmentOptions
     {
-        Left,
-        Center,
-        Right
+        Center
     }
 
     public sealed class TextMeshPro : MonoBehaviour
