@@ -17,7 +17,7 @@ namespace AdvancedFreeCam.Tests
         /// Each effect: the keys held, how the game fires it, and what it changes (its pending state
         /// and how far it moves its part of the camera chain or the field of view).
         /// </summary>
-        public static TheoryData<string, string, Action<Level>, Func<Level, float>> Effects => new TheoryData<string, string, Action<Level>, Func<Level, float>>
+        public static TheoryData<string, string, Action<Level>, Func<Level, float>> Effects => new()
         {
             { "shake", "", l => Shake.Shake(5f, 0.5f), l => Shake.Strength + Moved(Shake) },
             { "shake distance", "", l => Shake.ShakeDistance(5f, 1f, 10f, l.MainCamera.transform.position, 0.5f), l => Shake.Strength + Moved(Shake) },
@@ -25,7 +25,8 @@ namespace AdvancedFreeCam.Tests
             { "bob", "", l => { }, l => Moved(Object.FindObjectOfType<CameraBob>(true)!) },
             { "jump", "", l => l.Jump.Jump(), l => (l.Jump.jumpActive ? 1f : 0f) + Moved(l.Jump) },
             { "land", "", l => l.Jump.Land(), l => Pending(l.Jump, "landActive") + Moved(l.Jump) },
-            { "zoom", "", l => l.Zoom.OverrideZoomSet(30f, 1f), l => Pending(l.Zoom, "_overrideTimer") + Mathf.Abs(l.MainCamera.fieldOfView - 70f) + Mathf.Abs(l.TopCamera.fieldOfView - 70f) },
+            { "zoom", "", l => l.Zoom.OverrideZoomSet(30f, 1f), l => Pending(l.Zoom, "_overrideTimer")
+                + Mathf.Abs(l.MainCamera.fieldOfView - 70f) + Mathf.Abs(l.TopCamera.fieldOfView - 70f) },
             { "tumble", "", l => l.Position.TumbleSet(), l => Pending(l.Position, "_tumbleTimer") + Moved(l.Position) },
             { "tilt", "A", l => { }, l => Moved(Object.FindObjectOfType<CameraTilt>(true)!) },
             { "vignette", "", l => PostProcessing.Instance.VignetteOverride(1f, 1f), l => PostProcessing.Instance.vignetteIntensity },
