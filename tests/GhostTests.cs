@@ -43,6 +43,8 @@ namespace AdvancedFreeCam.Tests
             Material material = shown[0].materials[0];
             Assert.Equal(0.72f, material.GetColor("_Color").a);
             Assert.Equal(new Color(0.25f, 0.55f, 0.90f, 1.00f), material.GetColor("_EmissionColor"));
+            Assert.All(shown, r => Assert.Equal(new Color(0.25f, 0.55f, 0.90f, 1.00f), r.realtimeEmissive));
+            Assert.Equal(3000, material.renderQueue);
             Assert.All(shown, r => Assert.Equal(UnityEngine.Rendering.ShadowCastingMode.Off, r.shadowCastingMode));
             Assert.Equal(new Color(0.2f, 0.6f, 0.2f), game.Level.Remote.playerAvatarVisuals.GetComponentsInChildren<Renderer>()[0].materials[0].GetColor("_Color"));
 

@@ -123,6 +123,7 @@ namespace Host
             Material material = new Material { name = "Player" };
             material.SetColor("_Color", new Color(0.2f, 0.6f, 0.2f));
             material.SetColor("_EmissionColor", Color.black);
+            material.SetFloat("_Surface", 0f);
 
             GameObject body = Child(visuals.meshParent, "ANIM BODY", new Vector3(0f, 0.5f, 0f));
             foreach (string mesh in new[] { "mesh_body_bot", "mesh_body_top_sphere", "mesh_arm_l", "mesh_arm_r", "mesh_leg_l", "mesh_leg_r", "mesh_health" })

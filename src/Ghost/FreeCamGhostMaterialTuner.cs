@@ -1,4 +1,5 @@
 using UnityEngine;
+using UnityEngine.Rendering;
 
 namespace AdvancedFreeCam.Ghost;
 
@@ -20,9 +21,9 @@ internal static class FreeCamGhostMaterialTuner
         if (renderer == null)
             return;
 
-        // Reading renderer.materials gives per-renderer instances, so shared material assets are
-        // not edited.
-        Material[] materials = renderer.materials;
+        // Reading renderer.sharedMaterials creates no instances; each slot is cloned below, so
+        // shared material assets are not edited.
+        Material[] materials = renderer.sharedMaterials;
 
         Material[] replacement = new Material[materials.Length];
 
@@ -37,7 +38,7 @@ internal static class FreeCamGhostMaterialTuner
             Material clone = new(original);
 
             ApplyBaseColor(clone);
-            ApplyEmission(clone);
+            ApplyEmission(clone, renderer);
             ApplyTransparency(clone);
 
             replacement[i] = clone;
@@ -76,7 +77,7 @@ internal static class FreeCamGhostMaterialTuner
         }
     }
 
-    private static void ApplyEmission(Material mat)
+    private static void ApplyEmission(Material mat, Renderer renderer)
     {
         if (!mat.HasProperty("_EmissionColor"))
             return;
@@ -89,7 +90,7 @@ internal static class FreeCamGhostMaterialTuner
             EmissionTint);
 
         DynamicGI.SetEmissive(
-            null,
+            renderer,
             EmissionTint);
     }
 
@@ -103,9 +104,17 @@ internal static class FreeCamGhostMaterialTuner
             try
             {
                 mat.SetFloat("_Surface", 1f);
+                // The surface type alone does not switch the pass: alpha blending, no depth
+                // writes, the transparent keyword and queue make the ghost translucent.
+                mat.SetFloat("_SrcBlend", (float)BlendMode.SrcAlpha);
+                mat.SetFloat("_DstBlend", (float)BlendMode.OneMinusSrcAlpha);
+                mat.SetFloat("_ZWrite", 0f);
+                mat.EnableKeyword("_SURFACE_TYPE_TRANSPARENT");
+                mat.renderQueue = (int)RenderQueue.Transparent;
             }
-            catch
+            catch (System.Exception exc)
             {
+                AdvancedFreeCam.Logger.LogWarning($"Ghost transparency failed: {exc}");
             }
         }
     }

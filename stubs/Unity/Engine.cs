@@ -27,11 +27,17 @@ namespace UnityEngine
         public ShadowCastingMode shadowCastingMode { get; set; } = ShadowCastingMode.On;
         public bool receiveShadows { get; set; } = true;
 
+        /// <summary>The color DynamicGI.SetEmissive last gave this renderer.</summary>
+        public Color realtimeEmissive { get; internal set; }
+
         public Material[] materials
         {
             get => (Material[])_materials.Clone();
             set => _materials = (Material[])value.Clone();
         }
+
+        /// <summary>The stand-in makes no per-renderer instances, so this is the same array.</summary>
+        public Material[] sharedMaterials => materials;
     }
 
     public sealed class MeshRenderer : Renderer
@@ -57,9 +63,13 @@ namespace UnityEngine
         public Material(Material source)
         {
             name = source.name;
+            renderQueue = source.renderQueue;
             _properties = new Dictionary<string, object>(source._properties);
             _keywords = new HashSet<string>(source._keywords);
         }
+
+        /// <summary>2000, the geometry queue, until set.</summary>
+        public int renderQueue { get; set; } = 2000;
 
         public bool HasProperty(string property) => _properties.ContainsKey(property);
         public Color GetColor(string property) => _properties.TryGetValue(property, out object? v) && v is Color c ? c : default;
@@ -141,10 +151,8 @@ namespace UnityEngine
 
     public static class DynamicGI
     {
-        /// <summary>The stand-in has no global illumination to update.</summary>
-        public static void SetEmissive(Renderer? renderer, Color color)
-        {
-        }
+        /// <summary>Records the color on the renderer; the stand-in has no global illumination to light.</summary>
+        public static void SetEmissive(Renderer renderer, Color color) => renderer.realtimeEmissive = color;
     }
 
     public static class Resources
@@ -226,5 +234,16 @@ namespace UnityEngine.Rendering
     {
         Off,
         On
+    }
+
+    public enum BlendMode
+    {
+        SrcAlpha = 5,
+        OneMinusSrcAlpha = 10
+    }
+
+    public enum RenderQueue
+    {
+        Transparent = 3000
     }
 }
