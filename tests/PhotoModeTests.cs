@@ -42,6 +42,22 @@ namespace AdvancedFreeCam.Tests
         }
 
         [Fact]
+        public void WithNoCameraTaggedMain_PhotoModeStillOverridesAndRestores_OnTheDirectorsCamera()
+        {
+            Game game = Loader.Start();
+            game.Level.MainCamera.gameObject.tag = "Untagged";
+            game.RunLine("F8");
+            game.RunLine("Z");
+            Assert.False(RenderSettings.fog);
+            Assert.Equal(300f, QualitySettings.shadowDistance);
+            Assert.Equal(500f, game.Level.MainCamera.farClipPlane);
+
+            game.RunLine("");
+            game.RunLine("Z");
+            Assert.Equal(1000f, game.Level.MainCamera.farClipPlane);
+        }
+
+        [Fact]
         public void TurningFreeCamOff_EndsPhotoMode()
         {
             Game game = Loader.Start();

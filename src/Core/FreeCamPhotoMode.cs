@@ -177,14 +177,13 @@ namespace AdvancedFreeCam.Core
 
         private static void ApplyPhotoModeValues()
         {
-            Camera cam = Camera.main;
-            if (cam == null)
-                return;
+            Camera cam = GetMainCamera();
 
             RenderSettings.fog = false;
 
             // カメラ描画距離を広げる
-            cam.farClipPlane = 500f;
+            if (cam != null)
+                cam.farClipPlane = 500f;
             
 
             // 影距離を広げる
