@@ -117,6 +117,13 @@ public class AdvancedFreeCam : BaseUnityPlugin
             "Allow clients to enable FreeCam while dead / spectating."
         );
 
+        _allowHostForceDisable = Config.Bind(
+            "Host",
+            "AllowHostForceDisable",
+            true,
+            "Allow the host to force-disable FreeCam."
+        );
+
         _ghostVisibleToAlivePlayers = Config.Bind(
             "Host",
             "GhostVisibleToAlivePlayers",

@@ -50,6 +50,7 @@ namespace AdvancedFreeCam.Ghost
 
             GameObject source = avatar.playerAvatarVisuals.gameObject;
 
+            ClearLocalCache();
             GameObject clone = Object.Instantiate(source);
 
             FreeCamGhostVisualBuilder.PrepareCloneAsGhost(clone);
