@@ -183,15 +183,15 @@ namespace AdvancedFreeCam.Core
 
             // カメラ描画距離を広げる
             if (cam != null)
-                cam.farClipPlane = 500f;
+                cam.farClipPlane = PhotoModeFarClipPlane;
             
 
             // 影距離を広げる
-            QualitySettings.shadowDistance = 300f;
+            QualitySettings.shadowDistance = PhotoModeShadowDistance;
 
             // LOD を下げてなるべく遠景を描画させる
-            QualitySettings.lodBias = Mathf.Max(QualitySettings.lodBias, 3f);
-            QualitySettings.maximumLODLevel = 0;
+            QualitySettings.lodBias = Mathf.Max(QualitySettings.lodBias, PhotoModeLodBias);
+            QualitySettings.maximumLODLevel = PhotoModeMaximumLodLevel;
         }
 
         private static void ApplyNightVision()
@@ -204,14 +204,10 @@ namespace AdvancedFreeCam.Core
             // For example, night vision 40 gives t = 0.4.
             float t = Mathf.Clamp01(nightVision / 100f);
 
-            Color before = _savedAmbientLight;
-
             Color dawn = Color.white * 2f;
             // The lerp starts from the ambient light saved by Enable, so each strength gives one
             // brightness however often this runs.
-            Color after = Color.Lerp(before, dawn, t);
-
-            RenderSettings.ambientLight = after;
+            RenderSettings.ambientLight = Color.Lerp(_savedAmbientLight, dawn, t);
         }
 
         private static void RestoreSavedValues()
