@@ -40,8 +40,8 @@ internal static class FreeCamGhostPoseLibrary
         // The whole bot is scaled to 0.9 on every axis.
         Add(pose,
             "ANIM BOT",
-            new Vector3(0.000000f, 0.000000f, 0.000000f),
-            new Quaternion(0.000000f, 0.000000f, 0.000000f, 1.000000f),
+            Vector3.zero,
+            Quaternion.identity,
             new Vector3(0.900000f, 0.900000f, 0.900000f));
 
         // The negative y values lower the parts: body bottom by 0.507, body top by 0.289, head
@@ -49,40 +49,40 @@ internal static class FreeCamGhostPoseLibrary
         Add(pose,
             "ANIM BODY BOT",
             new Vector3(0.000000f, -0.507000f, 0.000000f),
-            new Quaternion(0.000000f, 0.000000f, 0.000000f, 1.000000f),
-            new Vector3(1.000000f, 1.000000f, 1.000000f));
+            Quaternion.identity,
+            Vector3.one);
 
         Add(pose,
             "ANIM BODY TOP",
             new Vector3(0.000000f, -0.289000f, 0.000000f),
-            new Quaternion(0.000000f, 0.000000f, 0.000000f, 1.000000f),
-            new Vector3(1.000000f, 1.000000f, 1.000000f));
+            Quaternion.identity,
+            Vector3.one);
 
         Add(pose,
             "ANIM HEAD BOT",
             new Vector3(0.000000f, -0.358802f, 0.000000f),
-            new Quaternion(0.000000f, 0.000000f, 0.000000f, 1.000000f),
-            new Vector3(1.000000f, 1.000000f, 1.000000f));
+            Quaternion.identity,
+            Vector3.one);
 
         // Zero offset, identity rotation and unit scale reset these nodes to their parent's
         // origin.
         Add(pose,
             "ANIM HEAD TOP",
-            new Vector3(0.000000f, 0.000000f, 0.000000f),
-            new Quaternion(0.000000f, 0.000000f, 0.000000f, 1.000000f),
-            new Vector3(1.000000f, 1.000000f, 1.000000f));
+            Vector3.zero,
+            Quaternion.identity,
+            Vector3.one);
 
         Add(pose,
             "ANIM EYE LEFT",
-            new Vector3(0.000000f, 0.000000f, 0.000000f),
-            new Quaternion(0.000000f, 0.000000f, 0.000000f, 1.000000f),
-            new Vector3(1.000000f, 1.000000f, 1.000000f));
+            Vector3.zero,
+            Quaternion.identity,
+            Vector3.one);
 
         Add(pose,
             "ANIM EYE RIGHT",
-            new Vector3(0.000000f, 0.000000f, 0.000000f),
-            new Quaternion(0.000000f, 0.000000f, 0.000000f, 1.000000f),
-            new Vector3(1.000000f, 1.000000f, 1.000000f));
+            Vector3.zero,
+            Quaternion.identity,
+            Vector3.one);
 
         return pose;
     }
