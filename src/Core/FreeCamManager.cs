@@ -25,7 +25,6 @@ namespace AdvancedFreeCam.Core
         /// with the configured base speed.
         /// </summary>
         private float _currentMoveSpeed = -1f;
-        private float _speedLogTimer = 0f;
         private Transform _cameraAimTransform;
         private Transform _originalParent;
         private Vector3 _originalLocalPosition;
@@ -87,7 +86,7 @@ namespace AdvancedFreeCam.Core
 
             // Switching between free movement and locked-camera player control uses up the frame,
             // so the rig does not move on the frame of the switch.
-            if ((_state == FreeCamState.Active || _state == FreeCamState.CameraLockedPlayerControl) && Input.GetKeyDown(FreeCamLocalConfig.GetTogglePlayerControlKey()))
+            if (Input.GetKeyDown(FreeCamLocalConfig.GetTogglePlayerControlKey()))
             {
                 TogglePlayerControlWhileCameraLocked();
                 return;
