@@ -1,4 +1,3 @@
-using AdvancedFreeCam.Ghost;
 using Photon.Pun;
 using TMPro;
 using UnityEngine;
@@ -110,13 +109,13 @@ namespace AdvancedFreeCam.Ghost
 
             // Colliders are removed so the primitives don't collide. Destroy takes effect at the
             // end of the frame.
-            DisableCollider(head);
-            DisableCollider(body);
+            RemoveCollider(head);
+            RemoveCollider(body);
 
             return root;
         }
 
-        private static void DisableCollider(GameObject obj)
+        private static void RemoveCollider(GameObject obj)
         {
             Collider collider = obj.GetComponent<Collider>();
 
@@ -186,7 +185,7 @@ namespace AdvancedFreeCam.Ghost
                 headAnchor = clone.transform;
             }
 
-            Vector3 localOffset = new Vector3(
+            Vector3 offset = new Vector3(
                 0.0f,
                 0.55f,
                 0.0f
@@ -197,7 +196,7 @@ namespace AdvancedFreeCam.Ghost
             // The position is set in world space after parenting, so the offset is 0.55 world
             // units above the anchor at build time. The same anchor and offset go to
             // FreeCamGhostNameTag.
-            tagObject.transform.position = headAnchor.position + localOffset;
+            tagObject.transform.position = headAnchor.position + offset;
 
             TextMeshPro text = tagObject.AddComponent<TextMeshPro>();
 
@@ -231,7 +230,7 @@ namespace AdvancedFreeCam.Ghost
 
             nameTag.Initialize(
                 headAnchor,
-                localOffset
+                offset
             );
         }
 
