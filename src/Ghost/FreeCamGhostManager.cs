@@ -151,7 +151,7 @@ internal sealed class FreeCamGhostManager
             if (avatar == null)
                 continue;
 
-            var view = avatar.GetComponent<Photon.Pun.PhotonView>();
+            var view = avatar.GetComponent<PhotonView>();
 
             if (view == null)
                 continue;
